@@ -234,15 +234,15 @@ namespace XFile
             // is 0-3 body, 4-7 t and 8-11 h, in the same order as the Content.Load calls above.
             for (int i = 0; i < 12; i++)
             {
-                string k = String.Format("dir{0}\\VB{1}.vtt", currentDir, i);
-                string k2 = String.Format("dir{0}\\VB{1}.vtx", currentDir, i);
+                string k = String.Format("dir{0}/VB{1}.vtt", currentDir, i);
+                string k2 = String.Format("dir{0}/VB{1}.vtx", currentDir, i);
 
 
             }
             for (int i = 0; i < 12; i++)
             {
 
-                string k = String.Format("dir{0}\\VB{1}.vtx", currentDir, i);
+                string k = String.Format("dir{0}/VB{1}.vtx", currentDir, i);
 
                 {
                     vba.read_VB2(models[i],  i);

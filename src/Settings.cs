@@ -20,12 +20,12 @@ namespace XFile
         string fn;
 
         /// <summary>
-        /// Reads dir{n}\config.txt, so dir 2 gives dir2\config.txt. The lines must follow save's
+        /// Reads dir{n}/config.txt, so dir 2 gives dir2/config.txt. The lines must follow save's
         /// order: the ints BR, BG, BB, then the floats cmX, cmY, rot, lx, ly, lz.
         /// </summary>
         public void load(int dir)
         {
-            fn = String.Format("dir{0}\\config.txt", dir);
+            fn = String.Format("dir{0}/config.txt", dir);
 
             StreamReader sr = new StreamReader(fn);
             BR = int.Parse(sr.ReadLine());
@@ -45,7 +45,7 @@ namespace XFile
 
         public void save(int dir)
         {
-            fn = String.Format("dir{0}\\config.txt", dir);
+            fn = String.Format("dir{0}/config.txt", dir);
             StreamWriter sw = new StreamWriter(fn);
 
             sw.Write("{0}\n", BR);
@@ -75,7 +75,7 @@ namespace XFile
 
         public void load(int dir)
         {
-            fn = String.Format("dir{0}\\light.dat", dir);
+            fn = String.Format("dir{0}/light.dat", dir);
             BinaryReader br = new BinaryReader(File.OpenRead(fn));
             for (int d = 0; d < 3; d++)
             {
@@ -96,7 +96,7 @@ namespace XFile
 
         public void save(int dir)
         {
-            fn = String.Format("dir{0}\\light.dat", dir);
+            fn = String.Format("dir{0}/light.dat", dir);
             BinaryWriter bw = new BinaryWriter(File.OpenWrite(fn));
 
             foreach (Vector3 v in diffuse)

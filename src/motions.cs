@@ -76,7 +76,7 @@ namespace XFile
         }
 
         /// <summary>
-        /// Same as load but reads dir{n}\motion.csv. save writes motion.csv in the working
+        /// Same as load but reads dir{n}/motion.csv. save writes motion.csv in the working
         /// directory.
         /// </summary>
         public void load2(int dir)
@@ -84,7 +84,7 @@ namespace XFile
             int val;
             int pos = 0;
 
-            fn = String.Format("dir{0}\\motion.csv", dir);
+            fn = String.Format("dir{0}/motion.csv", dir);
             StreamReader sr = new StreamReader(fn);
             while (!sr.EndOfStream)
             {
