@@ -1,0 +1,13 @@
+namespace XFile
+{
+    static class Program
+    {
+        static void Main()
+        {
+            using (GameMain game = new GameMain())
+            {
+                game.Run();
+            }
+        }
+    }
+}
