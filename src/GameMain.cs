@@ -501,8 +501,8 @@ namespace XFile
                 if (Keyboard.GetState().IsKeyDown(Keys.F11))
                 {
                     vbr -= 0.1f;
-                    if (vbr <= 0)
-                        vbr = vbmax;
+                    if (vbr < 0)
+                        vbr = vbmax - 0.1f;
                 }
 
                 if (Keyboard.GetState().IsKeyDown(Keys.F12))
@@ -518,17 +518,15 @@ namespace XFile
 
                     if (Keyboard.GetState().IsKeyDown(Keys.LeftControl))
                     {
-                        // The settings are saved first, and only then are the current camera
-                        // values copied into them. This save therefore writes the values from
-                        // before the change, and the new values reach the file on the next
-                        // Ctrl+F12. The lights are copied first and then saved.
-                        setting.save(currentDir);
+                        // The current camera values are copied into the settings and then
+                        // saved, as the lights are below.
                         setting.cmX = cmX;
                         setting.cmY = cmY;
                         setting.rot = rotation;
                         setting.lx = lkX;
                         setting.ly = lkY;
                         setting.lz = lkZ;
+                        setting.save(currentDir);
 
                         mylight.diffuse[0] = lightParameters[0].DiffuseColor;
                         mylight.direction[0] = lightParameters[0].Direction;
@@ -869,6 +867,7 @@ namespace XFile
                             }
 
                             effect.AmbientLightColor = ambientLightColor;
+                            effect.PreferPerPixelLighting = isPreferPerPixelLighting;
                         }
                     }
                     foreach (var part in mesh.MeshParts)
