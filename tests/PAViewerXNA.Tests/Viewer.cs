@@ -59,8 +59,8 @@ namespace PAViewerXNA.Tests
 
     static class Data
     {
-        /// <summary>Makes a fresh temporary copy of the shipped data the working directory.</summary>
-        public static string EnterCopy()
+        /// <summary>Copies the shipped data into a new temporary folder and works there.</summary>
+        public static void EnterCopy()
         {
             string dir = Directory.CreateTempSubdirectory("paviewer").FullName;
             string from = AppContext.BaseDirectory;
@@ -72,7 +72,6 @@ namespace PAViewerXNA.Tests
                     File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
             }
             Directory.SetCurrentDirectory(dir);
-            return dir;
         }
     }
 }
