@@ -1,3 +1,4 @@
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -41,11 +42,40 @@ namespace PAViewerXNA.Tests
                 v.Frame(Keys.F2);
                 v.Frame(Keys.F2);
                 v.Frame(Keys.Up);
+                v.Frame(Keys.X, Keys.Q);
                 v.Frame(Keys.LeftControl, Keys.F12);
                 Settings saved = new Settings();
                 saved.load(2);
                 Assert.Equal(5.5f, saved.cmX, 4);
                 Assert.Equal(1.1f, saved.cmY, 4);
+                LightSettings lights = new LightSettings();
+                lights.load(2);
+                Assert.Equal(0.9647059f + 0.005f, lights.diffuse[1].X, 4);
+                Assert.Equal(1f, lights.diffuse[0].X);
+            }
+        }
+
+        [Fact]
+        public void Holding_M_plays_the_set_motion_into_the_speed()
+        {
+            using (Viewer v = new Viewer())
+            {
+                v.Frame(Keys.M);
+                // the second value of dir1/motion.csv, 73, scaled and averaged over five frames
+                Assert.Equal((0.73f + 0.5f) / 5, v.Field<float>("vbr"), 4);
+            }
+        }
+
+        [Fact]
+        public void R_in_serial_mode_records_the_third_reading_until_released()
+        {
+            using (Viewer v = new Viewer())
+            {
+                v.Frame(Keys.A);
+                v.Frame(Keys.R);
+                v.Frame(Keys.R);
+                v.Frame();
+                Assert.Equal(new[] { "0", "0" }, File.ReadAllLines("motion.csv"));
             }
         }
 
