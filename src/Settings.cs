@@ -97,7 +97,7 @@ namespace XFile
         public void save(int dir)
         {
             fn = String.Format("dir{0}/light.dat", dir);
-            BinaryWriter bw = new BinaryWriter(File.OpenWrite(fn));
+            BinaryWriter bw = new BinaryWriter(File.Create(fn));
 
             foreach (Vector3 v in diffuse)
             {

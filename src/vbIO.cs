@@ -65,7 +65,7 @@ namespace XFile
         public void write_VB(Model model, string fn)
         {
             int vc;
-            BinaryWriter bw = new BinaryWriter(File.OpenWrite(fn));
+            BinaryWriter bw = new BinaryWriter(File.Create(fn));
 
             vc = model.Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             VertexPositionNormalTexture[] VB = new VertexPositionNormalTexture[vc];
@@ -89,7 +89,7 @@ namespace XFile
         public void write_VBD(Model model0, Model model1, string fn)
         {
             int vc;
-            BinaryWriter bw = new BinaryWriter(File.OpenWrite(fn));
+            BinaryWriter bw = new BinaryWriter(File.Create(fn));
 
             vc = model0.Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             VertexPositionNormalTexture[] VB0 = new VertexPositionNormalTexture[vc];
@@ -117,7 +117,7 @@ namespace XFile
         public void write_VBDT(Model model0, Model model1, string fn)
         {
             int vc;
-            StreamWriter bw = new StreamWriter(File.OpenWrite(fn));
+            StreamWriter bw = new StreamWriter(File.Create(fn));
 
             vc = model0.Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             VertexPositionNormalTexture[] VB0 = new VertexPositionNormalTexture[vc];

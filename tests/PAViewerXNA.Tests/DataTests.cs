@@ -24,6 +24,7 @@ namespace PAViewerXNA.Tests
                 l.diffuse[i] = new Vector3(i, 0.5f, 0.25f);
                 l.direction[i] = new Vector3(-1, i, 2);
             }
+            File.WriteAllBytes("dir3/light.dat", new byte[100]);
             l.save(3);
             Assert.Equal(72, new FileInfo("dir3/light.dat").Length);
             LightSettings lb = new LightSettings();

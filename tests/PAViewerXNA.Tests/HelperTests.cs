@@ -17,7 +17,11 @@ namespace PAViewerXNA.Tests
                 Model m101t = v.FreshContent.Load<Model>("101t");
                 vbIO io = new vbIO();
                 io.Init(27, 2);
+                // Each write replaces a longer file that stands at its path.
+                foreach (string f in new[] { "VB0.vtx", "VB4.vtd", "VB4.txt" })
+                    File.WriteAllText(f, new string('x', 1000));
                 io.write_VB(m101, "VB0.vtx");
+                Assert.Equal(27 * 12, new FileInfo("VB0.vtx").Length);
                 io.read_VB("VB0.vtx", 27, 1);
                 io.read_VB2(m101, 0);
                 Assert.Equal(io.vbs[..27], io.vbs[27..]);
