@@ -27,7 +27,7 @@ namespace XFile
         {
             fn = String.Format("dir{0}/config.txt", dir);
 
-            StreamReader sr = new StreamReader(fn);
+            using StreamReader sr = new StreamReader(fn);
             BR = int.Parse(sr.ReadLine());
             BG = int.Parse(sr.ReadLine());
             BB = int.Parse(sr.ReadLine());
@@ -40,7 +40,6 @@ namespace XFile
             lx = float.Parse(sr.ReadLine());
             ly = float.Parse(sr.ReadLine());
             lz = float.Parse(sr.ReadLine());
-            sr.Dispose();
         }
 
         public void save(int dir)
@@ -76,7 +75,7 @@ namespace XFile
         public void load(int dir)
         {
             fn = String.Format("dir{0}/light.dat", dir);
-            BinaryReader br = new BinaryReader(File.OpenRead(fn));
+            using BinaryReader br = new BinaryReader(File.OpenRead(fn));
             for (int d = 0; d < 3; d++)
             {
                 // Vector3 is a struct, so the fields are assigned through the array element and
@@ -91,7 +90,6 @@ namespace XFile
                 direction[d].Y = br.ReadSingle();
                 direction[d].Z = br.ReadSingle();
             }
-            br.Dispose();
         }
 
         public void save(int dir)

@@ -19,13 +19,11 @@ namespace XFile
         {
             fn = String.Format("config.txt");
 
-            StreamReader sr = new StreamReader(fn);
+            using StreamReader sr = new StreamReader(fn);
 
             portnumber = int.Parse(sr.ReadLine());
             screenW = int.Parse(sr.ReadLine());
             screenH = int.Parse(sr.ReadLine());
-
-            sr.Dispose();
         }
 
         public void save()

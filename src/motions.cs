@@ -62,7 +62,7 @@ namespace XFile
         {
             int val;
             int pos = 0;
-            StreamReader sr = new StreamReader(fn);
+            using StreamReader sr = new StreamReader(fn);
             while (!sr.EndOfStream)
             {
 
@@ -70,7 +70,6 @@ namespace XFile
                 mv[pos] = val;
                 pos++;
             }
-            sr.Dispose();
 
             count = pos;
         }
@@ -85,7 +84,7 @@ namespace XFile
             int pos = 0;
 
             fn = String.Format("dir{0}/motion.csv", dir);
-            StreamReader sr = new StreamReader(fn);
+            using StreamReader sr = new StreamReader(fn);
             while (!sr.EndOfStream)
             {
 
@@ -93,7 +92,6 @@ namespace XFile
                 mv[pos] = val;
                 pos++;
             }
-            sr.Dispose();
 
             count = pos;
         }

@@ -32,7 +32,7 @@ namespace XFile
         /// </summary>
         public void read_VB(string fn, int vc, int position)
         {
-            BinaryReader br = new BinaryReader(File.OpenRead(fn));
+            using BinaryReader br = new BinaryReader(File.OpenRead(fn));
 
             for (int i = 0; i < vc; i++)
             {
@@ -40,7 +40,6 @@ namespace XFile
                 vbs[position * vc + i].Y = br.ReadSingle();
                 vbs[position * vc + i].Z = br.ReadSingle();
             }
-            br.Dispose();
         }
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace XFile
         public void write_VB(Model model, string fn)
         {
             int vc;
-            BinaryWriter bw = new BinaryWriter(File.Create(fn));
+            using BinaryWriter bw = new BinaryWriter(File.Create(fn));
 
             vc = model.Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             VertexPositionNormalTexture[] VB = new VertexPositionNormalTexture[vc];
@@ -77,8 +76,6 @@ namespace XFile
                 bw.Write((float)VB[i].Position.Y);
                 bw.Write((float)VB[i].Position.Z);
             }
-
-            bw.Dispose();
         }
 
         /// <summary>
@@ -89,7 +86,7 @@ namespace XFile
         public void write_VBD(Model model0, Model model1, string fn)
         {
             int vc;
-            BinaryWriter bw = new BinaryWriter(File.Create(fn));
+            using BinaryWriter bw = new BinaryWriter(File.Create(fn));
 
             vc = model0.Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             VertexPositionNormalTexture[] VB0 = new VertexPositionNormalTexture[vc];
@@ -107,7 +104,6 @@ namespace XFile
 
                 }
             }
-            bw.Dispose();
         }
 
         /// <summary>
@@ -117,7 +113,7 @@ namespace XFile
         public void write_VBDT(Model model0, Model model1, string fn)
         {
             int vc;
-            StreamWriter bw = new StreamWriter(File.Create(fn));
+            using StreamWriter bw = new StreamWriter(File.Create(fn));
 
             vc = model0.Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             VertexPositionNormalTexture[] VB0 = new VertexPositionNormalTexture[vc];
@@ -133,7 +129,6 @@ namespace XFile
 
                 }
             }
-            bw.Dispose();
         }
 
         /// <summary>
@@ -142,7 +137,7 @@ namespace XFile
         /// </summary>
         public int save_VBbyTXT(Model model, string fn)
         {
-            StreamWriter sw = new StreamWriter(fn);
+            using StreamWriter sw = new StreamWriter(fn);
 
             int mc = 0;
             int pt = 0;
@@ -165,8 +160,6 @@ namespace XFile
             sw.Write("meshcount = {0}\n", mc);
             sw.Write("partcount = {0}\n", pt);
 
-
-            sw.Dispose();
 
             return mc;
         }
