@@ -136,12 +136,12 @@ namespace XFile
         /// </summary>
         protected override void Initialize()
         {
-            // Serial mode is turned on only if a device is found. After that, the A and S keys
-            // switch it on and off in Update.
+            // Serial mode is turned on only if a device is found and its port opens. After that,
+            // the A and S keys switch it on and off in Update.
             if (serial.finddevice())
             {
                 serial.Init(basesetting.portnumber);
-                isAccmode = true;
+                isAccmode = serial.serialPort.IsOpen;
             }
 
 
