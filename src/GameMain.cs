@@ -627,7 +627,7 @@ namespace XFile
                     // Dragging upward from the point where the drag started increases depth by 1
                     // for every 200 pixels. Dragging below that point gives 0. For example, 100
                     // pixels up gives a depth of 0.5.
-                    depth = (float)(bY - mouseY) / 200.0f;
+                    depth = (bY - mouseY) / 200.0f;
                     if (depth < 0)
                         depth = 0;
 
@@ -657,7 +657,7 @@ namespace XFile
                         // The recorded value is scaled so that a reading of 0 gives a speed of 0.5
                         // and a reading of 150 gives 2.0. Only results strictly between 0 and 2
                         // update vbr, and otherwise the previous vbr is kept.
-                        aspeed = (float)(mots[0].read()) / 100.0f + 0.5f;
+                        aspeed = mots[0].read() / 100.0f + 0.5f;
                         aspeed = speedbuf.add(aspeed,5);
                         if (aspeed > 0 && aspeed < 2.0f)
                         {
@@ -679,7 +679,7 @@ namespace XFile
                             depth = 0f;
                         }
                         aspeed0 = aspeed;
-                        aspeed = speedbuf.add((float)(depth),5);
+                        aspeed = speedbuf.add(depth,5);
                         if (aspeed > 0 && aspeed < 2.0f)
                         {
                             vbr = aspeed;
@@ -707,7 +707,7 @@ namespace XFile
                     // the order used in motion mode. The scaling is the same: value / 100 + 0.5.
                     aspeed0 = aspeed;
                     aspeed = speedbuf.add(serial.ardval[2],5);
-                    aspeed = (float)(aspeed / 100.0f) + 0.5f ;
+                    aspeed = aspeed / 100.0f + 0.5f ;
                     if (aspeed > 0 && aspeed < 2.0f)
                     {
                         vbr = aspeed;

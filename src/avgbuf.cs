@@ -30,7 +30,7 @@ namespace XFile
             {
                 avg += buf[i];
             }
-            avg /= (float)count;
+            avg /= count;
 
             return avg;
         }

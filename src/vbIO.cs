@@ -72,9 +72,9 @@ namespace XFile
 
             for (int i = 0; i < vc; i++)
             {
-                bw.Write((float)VB[i].Position.X);
-                bw.Write((float)VB[i].Position.Y);
-                bw.Write((float)VB[i].Position.Z);
+                bw.Write(VB[i].Position.X);
+                bw.Write(VB[i].Position.Y);
+                bw.Write(VB[i].Position.Z);
             }
         }
 
@@ -98,9 +98,9 @@ namespace XFile
             {
                 if (VB0[i].Position != VB1[i].Position)
                 {
-                    bw.Write((float)VB1[i].Position.X);
-                    bw.Write((float)VB1[i].Position.Y);
-                    bw.Write((float)VB1[i].Position.Z);
+                    bw.Write(VB1[i].Position.X);
+                    bw.Write(VB1[i].Position.Y);
+                    bw.Write(VB1[i].Position.Z);
 
                 }
             }
