@@ -218,13 +218,10 @@ namespace XFile
             int vcount = models[0].Meshes[0].MeshParts[0].VertexBuffer.VertexCount;
             vbData1 = new VertexPositionNormalTexture[vcount];
             models[0].Meshes[0].MeshParts[0].VertexBuffer.GetData<VertexPositionNormalTexture>(vbData1);
-            vbData3 = new VertexPositionNormalTexture[vcount];
-            vbData2 = new VertexPositionNormalTexture[vcount];
 
 
-            // These assignments drop the arrays created just above, so vbData1, vbData2 and
-            // vbData3 all point to the same array. Writing to vbData3 in Update also changes the
-            // other two.
+            // vbData1, vbData2 and vbData3 all point to the same array. Writing to vbData3 in
+            // Update also changes the other two.
             vbData2 = vbData1;
             vbData3 = vbData1;
 
@@ -234,20 +231,7 @@ namespace XFile
             // is 0-3 body, 4-7 t and 8-11 h, in the same order as the Content.Load calls above.
             for (int i = 0; i < 12; i++)
             {
-                string k = String.Format("dir{0}/VB{1}.vtt", currentDir, i);
-                string k2 = String.Format("dir{0}/VB{1}.vtx", currentDir, i);
-
-
-            }
-            for (int i = 0; i < 12; i++)
-            {
-
-                string k = String.Format("dir{0}/VB{1}.vtx", currentDir, i);
-
-                {
-                    vba.read_VB2(models[i],  i);
-                }
-
+                vba.read_VB2(models[i],  i);
             }
 
             Tvdif.Init(100000);
@@ -777,8 +761,6 @@ namespace XFile
                 }
 
 
-                var elapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
                 base.Update(gameTime);
             }
         }
@@ -809,9 +791,6 @@ namespace XFile
 
 
                 Viewport VP = GraphicsDevice.Viewport;
-
-                Vector3 startT3D = VP.Project(modelpos, projection, view, Matrix.Identity);
-                Vector2 startT = new Vector2(startT3D.X, startT3D.Y);
 
 
                 // The centre of each three-vertex mesh part is projected to the screen and stored

@@ -17,7 +17,7 @@ namespace XFile
         /// </summary>
         public void load()
         {
-            fn = String.Format("config.txt");
+            fn = "config.txt";
 
             using StreamReader sr = new StreamReader(fn);
 
@@ -28,7 +28,7 @@ namespace XFile
 
         public void save()
         {
-            fn = String.Format("config.txt");
+            fn = "config.txt";
             StreamWriter sw = new StreamWriter(fn);
 
             sw.Write("{0}\n", portnumber);

@@ -60,14 +60,12 @@ namespace XFile
         /// </summary>
         public void load(string fn)
         {
-            int val;
             int pos = 0;
             using StreamReader sr = new StreamReader(fn);
             while (!sr.EndOfStream)
             {
 
-                val = int.Parse(sr.ReadLine());
-                mv[pos] = val;
+                mv[pos] = int.Parse(sr.ReadLine());
                 pos++;
             }
 
@@ -80,7 +78,6 @@ namespace XFile
         /// </summary>
         public void load2(int dir)
         {
-            int val;
             int pos = 0;
 
             fn = String.Format("dir{0}/motion.csv", dir);
@@ -88,8 +85,7 @@ namespace XFile
             while (!sr.EndOfStream)
             {
 
-                val = int.Parse(sr.ReadLine());
-                mv[pos] = val;
+                mv[pos] = int.Parse(sr.ReadLine());
                 pos++;
             }
 
