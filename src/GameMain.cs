@@ -42,7 +42,7 @@ namespace XFile
 
         mySerial serial = new mySerial();
 
-        float rotation = 3.1415926535897932384626433832795f;
+        float rotation = MathHelper.Pi;
         float cmX = 5.0f;
         float cmY = 0;
         float lkX;
