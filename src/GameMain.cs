@@ -112,7 +112,6 @@ namespace XFile
 
 
 
-        int ic;
         int tcnt = 0;
 
         public GameMain()
@@ -1031,15 +1030,15 @@ namespace XFile
 
             if (kstate.IsKeyDown(Keys.Z))
             {
-                ic = 0;
+                selectedLightIndex = 0;
             }
             if (kstate.IsKeyDown(Keys.X))
             {
-                ic = 1;
+                selectedLightIndex = 1;
             }
             if (kstate.IsKeyDown(Keys.C))
             {
-                ic = 2;
+                selectedLightIndex = 2;
             }
             // Q, W and E raise the diffuse R, G and B of the light chosen with Z, X or C by 0.005
             // per frame, up to 1. With Shift held they lower it, down to 0.
@@ -1047,54 +1046,54 @@ namespace XFile
             {
                 if (kstate.IsKeyDown(Keys.Q))
                 {
-                    float t = lightParameters[ic].DiffuseColor.X;
+                    float t = lightParameters[selectedLightIndex].DiffuseColor.X;
                     t += param;
                     if (t > 1)
                         t = 1;
-                    lightParameters[ic].DiffuseColor.X = t;
+                    lightParameters[selectedLightIndex].DiffuseColor.X = t;
                 }
                 if (kstate.IsKeyDown(Keys.W))
                 {
-                    float t = lightParameters[ic].DiffuseColor.Y;
+                    float t = lightParameters[selectedLightIndex].DiffuseColor.Y;
                     t += param;
                     if (t > 1)
                         t = 1;
-                    lightParameters[ic].DiffuseColor.Y = t;
+                    lightParameters[selectedLightIndex].DiffuseColor.Y = t;
                 }
                 if (kstate.IsKeyDown(Keys.E))
                 {
-                    float t = lightParameters[ic].DiffuseColor.Z;
+                    float t = lightParameters[selectedLightIndex].DiffuseColor.Z;
                     t += param;
                     if (t > 1)
                         t = 1;
-                    lightParameters[ic].DiffuseColor.Z = t;
+                    lightParameters[selectedLightIndex].DiffuseColor.Z = t;
                 }
             }
             if (kstate.IsKeyDown(Keys.LeftShift) && !kstate.IsKeyDown(Keys.LeftControl))
             {
                 if (kstate.IsKeyDown(Keys.Q))
                 {
-                    float t = lightParameters[ic].DiffuseColor.X;
+                    float t = lightParameters[selectedLightIndex].DiffuseColor.X;
                     t -= param;
                     if (t < 0)
                         t = 0;
-                    lightParameters[ic].DiffuseColor.X = t;
+                    lightParameters[selectedLightIndex].DiffuseColor.X = t;
                 }
                 if (kstate.IsKeyDown(Keys.W))
                 {
-                    float t = lightParameters[ic].DiffuseColor.Y;
+                    float t = lightParameters[selectedLightIndex].DiffuseColor.Y;
                     t -= param;
                     if (t < 0)
                         t = 0;
-                    lightParameters[ic].DiffuseColor.Y = t;
+                    lightParameters[selectedLightIndex].DiffuseColor.Y = t;
                 }
                 if (kstate.IsKeyDown(Keys.E))
                 {
-                    float t = lightParameters[ic].DiffuseColor.Z;
+                    float t = lightParameters[selectedLightIndex].DiffuseColor.Z;
                     t -= param;
                     if (t < 0)
                         t = 0;
-                    lightParameters[ic].DiffuseColor.Z = t;
+                    lightParameters[selectedLightIndex].DiffuseColor.Z = t;
                 }
             }
             // Dragging the mouse with Ctrl held moves the direction of the selected light by 0.01
@@ -1104,21 +1103,21 @@ namespace XFile
             {
                 if (mdy > 0)
                 {
-                    lightParameters[ic].Direction.Y += 0.01f;
+                    lightParameters[selectedLightIndex].Direction.Y += 0.01f;
                 }
                 if (mdy < 0)
                 {
-                    lightParameters[ic].Direction.Y -= 0.01f;
+                    lightParameters[selectedLightIndex].Direction.Y -= 0.01f;
                 }
                 if (mdx > 0)
                 {
-                    lightParameters[ic].Direction.X += 0.01f;
-                    lightParameters[ic].Direction.Z -= 0.01f;
+                    lightParameters[selectedLightIndex].Direction.X += 0.01f;
+                    lightParameters[selectedLightIndex].Direction.Z -= 0.01f;
                 }
                 if (mdx < 0)
                 {
-                    lightParameters[ic].Direction.X -= 0.01f;
-                    lightParameters[ic].Direction.Z += 0.01f;
+                    lightParameters[selectedLightIndex].Direction.X -= 0.01f;
+                    lightParameters[selectedLightIndex].Direction.Z += 0.01f;
                 }
 
             }
