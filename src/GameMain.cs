@@ -92,7 +92,7 @@ namespace XFile
         motions mot1 = new motions();
         motions[] mots = new motions[20];
 
-        float titState;
+        float tiltState;
         vertexdif Tvdif = new vertexdif();
         vertexdif Hvdif = new vertexdif();
 
@@ -421,19 +421,19 @@ namespace XFile
                 }
                 if (Keyboard.GetState().IsKeyDown(Keys.PageDown))
                 {
-                    titState += 0.01f;
+                    tiltState += 0.01f;
                 }
                 if (Keyboard.GetState().IsKeyDown(Keys.PageUp))
                 {
-                    titState -= 0.01f;
+                    tiltState -= 0.01f;
                 }
-                // titState is kept in [0, 1] so that the blends in the Tvdif and Hvdif passes
-                // remain a mix and do not extrapolate. The speed-driven paths below write titState
+                // tiltState is kept in [0, 1] so that the blends in the Tvdif and Hvdif passes
+                // remain a mix and do not extrapolate. The speed-driven paths below write tiltState
                 // after this clamp, so their values are not clamped.
-                if (titState > 1)
-                    titState = 1;
-                if (titState < 0)
-                    titState = 0;
+                if (tiltState > 1)
+                    tiltState = 1;
+                if (tiltState < 0)
+                    tiltState = 0;
 
 
                 if (Keyboard.GetState().IsKeyDown(Keys.LeftShift))
@@ -629,7 +629,7 @@ namespace XFile
                 // fills that point in, so it lags one frame behind.
                 dis = Math.Sqrt(Math.Pow(triangles[2].X - mouseX, 2) + Math.Pow(triangles[2].Y - mouseY, 2));
 
-                setcolos(Keyboard.GetState(), dx, dy, dwh);
+                setcolors(Keyboard.GetState(), dx, dy, dwh);
 
                 // moser motion
                 if (!isAccmode)
@@ -650,7 +650,7 @@ namespace XFile
                         // The tilt follows acceleration. A steady speed gives 0.3, and a rise in
                         // speed lowers the tilt. For example, a smoothed change of 0.02 gives 0.3
                         // - 0.1 = 0.2.
-                        titState = 0.3f - speeddbuf.add(aspeedd,5) * 5.0f;
+                        tiltState = 0.3f - speeddbuf.add(aspeedd,5) * 5.0f;
 
                     }
                     else
@@ -668,7 +668,7 @@ namespace XFile
                             vbr = aspeed;
                         }
                         aspeedd = aspeed - aspeed0;
-                        titState = 0.3f - speeddbuf.add(aspeedd,5) * 5.0f;
+                        tiltState = 0.3f - speeddbuf.add(aspeedd,5) * 5.0f;
 
                     }
                     isMot0 = isMot;
@@ -696,7 +696,7 @@ namespace XFile
                         vbr = aspeed;
                     }
                     aspeedd = aspeed - aspeed0;
-                    titState = 0.3f - speeddbuf.add(aspeedd,5) * 5.0f;
+                    tiltState = 0.3f - speeddbuf.add(aspeedd,5) * 5.0f;
 
 
                 }
@@ -706,7 +706,7 @@ namespace XFile
                 {
                     aspeed = 0;
                     vbr = 0;
-                    titState = 0;
+                    tiltState = 0;
                 }
 
 
@@ -743,10 +743,10 @@ namespace XFile
                     Vector3 v1 = vbData3[j].Position;
                     // The second bank of four shapes starts at index 4, so the same start, end and
                     // r are reused with an offset of 4. Only vertices listed in Tvdif move.
-                    // titState then mixes this result over the body blend, with 0 giving the body
+                    // tiltState then mixes this result over the body blend, with 0 giving the body
                     // alone and 1 giving this bank alone.
                     Vector3 v2 = vba.vbs[j + cnt * (start + 4)] * (1.0f - r) + vba.vbs[j + cnt * (end + 4)] * r;
-                    vbData3[j].Position = v1 * (1.0f - titState) + v2 * titState;
+                    vbData3[j].Position = v1 * (1.0f - tiltState) + v2 * tiltState;
                 }
                 for (int i = 0; i < Hvdif.count; i++)
                 {
@@ -756,7 +756,7 @@ namespace XFile
                     // vertices in the same way. It runs after the Tvdif pass, so a vertex listed
                     // in both sets is blended a second time on top of that result.
                     Vector3 v2 = vba.vbs[j + cnt * (start + 8)] * (1.0f - r) + vba.vbs[j + cnt * (end + 8)] * r;
-                    vbData3[j].Position = v1 * (1.0f - titState) + v2 * titState;
+                    vbData3[j].Position = v1 * (1.0f - tiltState) + v2 * tiltState;
                 }
 
 
@@ -940,7 +940,7 @@ namespace XFile
 
                     showstring(600, 140, "mouseX:", mouseX);
                     showstring(600, 160, "mouseY:", mouseY);
-                    showstring(600, 180, "Tit:", titState);
+                    showstring(600, 180, "Tit:", tiltState);
                     showstring(600, 200, "speedD:", aspeedd);
                     showstring(600, 220, "TdifCnt:", Tvdif.count);
                     showstring(600, 240, "HdifCnt:", Hvdif.count);
@@ -1024,7 +1024,7 @@ namespace XFile
 
         }
 
-        protected void setcolos(KeyboardState kstate, int mdx, int mdy, int mwh)
+        protected void setcolors(KeyboardState kstate, int mdx, int mdy, int mwh)
         {
             float param = 0.005f;
 
