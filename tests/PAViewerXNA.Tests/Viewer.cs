@@ -25,6 +25,8 @@ namespace PAViewerXNA.Tests
         {
             Data.EnterCopy();
             Game = new GameMain();
+            // one Update a frame: a fixed time step catches up with several after a slow frame
+            Game.IsFixedTimeStep = false;
             Game.RunOneFrame();
             FreshContent = new ContentManager(Game.Services, "Content");
         }
